@@ -13,7 +13,7 @@ using KNmPsuviBD.ServiceReference;
 
 namespace AppServerStub
 {
-    [ServiceContract(Namespace = "http://kactus", SessionMode = SessionMode.Required)]
+    [ServiceContract(Namespace = AppServer.Ns, SessionMode = SessionMode.Required)]
     public interface IMessageEndpoint
     {
         [OperationContract(Action = "*", ReplyAction = "*")]
