@@ -63,21 +63,23 @@ namespace KNmPsuviBD
         }
 
         /// <summary>
-        /// Builds a new channel on every call and replaces any earlier one without closing it.
+        /// Builds a new channel on every call and aborts any earlier one.
         /// </summary>
         public void Set_Appserver(string valueA, string valueB)
         {
             g_valueA = valueA;
             g_valueB = valueB;
+            if (com != null)
+                ((System.ServiceModel.IClientChannel)com).Abort();
             
             com = new KactusDiscovery.ServiceWrapper<KNmPsuviBD.ServiceReference.IKNmPsuviWCF>(valueA, valueB).Channel;
 
         }
 
         /// <summary>
-        /// Connection and timeout failures trigger one reconnect, a new login and a single retry.
-        /// If the retry or the reconnect throws, that exception leaves this method without being
-        /// converted to COMException.
+        /// A connection failure triggers one reconnect, a new login and a single retry. If the retry
+        /// or the reconnect throws, that exception leaves this method without being converted to
+        /// COMException. A timeout carries the inactivity message.
         /// </summary>
         public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
         {
@@ -114,13 +116,10 @@ namespace KNmPsuviBD
             }
             catch (TimeoutException TimeoutE)
             {
-                InicializaServer();
-                object res = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-
-                if (res == null)
-                    return DBNull.Value;
-                    else
-                        return res;
+                // The server may already have applied the delta, so a timeout is not retried.
+                Exception TimeoutEx;
+                TimeoutEx = new COMException(TimeoutE.GetType().FullName + Message);
+                throw TimeoutEx;
             }
             catch (Exception ex)
             {
@@ -690,9 +689,9 @@ namespace KNmPsuviBD
         }
 
         /// <summary>
-        /// Connection failures and timeouts cause one reconnect, a new login and a retry with the
-        /// same input. The cast is repeated inside each catch block because the locals of the try
-        /// block are not in scope there.
+        /// A connection failure causes one reconnect, a new login and a retry with the same input.
+        /// The cast is repeated inside the catch block because the locals of the try block are not
+        /// in scope there. A timeout carries the inactivity message after two spaces.
         /// </summary>
         public int EjecutarSQL(object pDataIN, out object pDataOUT, out string pStError)
         {
@@ -728,15 +727,10 @@ namespace KNmPsuviBD
             }
             catch (TimeoutException TimeoutE)
             {
-                InicializaServer();
-                object[] lData = (Object[])pDataIN;
-                Object[] lData_OUT;
-
-                int result = com.EjecutarSQL(lData, out lData_OUT, out pStError);
-
-                pDataOUT = (object)lData_OUT;
-
-                return result;
+                // The server may already have run the statement, so a timeout is not retried.
+                Exception TimeoutEx;
+                TimeoutEx = new COMException(TimeoutE.GetType().FullName + "  " + Message);
+                throw TimeoutEx;
             }
             catch (Exception ex)
             {

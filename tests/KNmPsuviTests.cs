@@ -1,5 +1,7 @@
 using System;
 using System.Runtime.InteropServices;
+using System.Threading;
+using System.Threading.Tasks;
 using Xunit;
 
 namespace KNmPsuviBD.Tests
@@ -218,6 +220,25 @@ namespace KNmPsuviBD.Tests
             object parameters = DBNull.Value;
             Assert.Equal(rows, knm.AS_GetRecords("REINICIO", -1, out count, 0, "", ref parameters, ref ownerData));
             Assert.Equal(0, sql.EjecutarSQL(new object[] { "SELECT 1" }, out dataOut, out error));
+        }
+
+        [Fact]
+        public void A_timeout_of_AS_ApplyUpdates_or_EjecutarSQL_reports_inactivity_and_does_not_send_them_again()
+        {
+            using KNmPsuvi knm = Connect();
+            using KNmPsuvi sql = Connect();
+            server.Signal("STOP");
+
+            Task<COMException> apply = Task.Run(() => Assert.Throws<COMException>(() => Apply(knm, "LENTO", new object[] { 1 })));
+            Task<COMException> run = Task.Run(() => Assert.Throws<COMException>(() => sql.EjecutarSQL(new object[] { "UPDATE LENTO" }, out dataOut, out error)));
+            // The channel waits a minute for an answer; the server then answers the retry, if any.
+            Thread.Sleep(65000);
+            server.Signal("CONT");
+
+            Assert.Equal("System.TimeoutException" + Inactividad, apply.Result.Message);
+            Assert.Equal("System.TimeoutException  " + Inactividad, run.Result.Message);
+            // The stand-in may still be answering the dropped sessions, so the next test gets a new one.
+            server.Restart(server.Password);
         }
 
         [Fact]

@@ -59,6 +59,14 @@ namespace KNmPsuviBD.Tests
             Start();
         }
 
+        /// <summary>
+        /// Sends the stand-in STOP or CONT, so that calls wait for it as for a slow server.
+        /// </summary>
+        public void Signal(string signal)
+        {
+            Process.Start("kill", new[] { "-" + signal, process.Id.ToString() }).WaitForExit();
+        }
+
         public bool Printed(string line)
         {
             return SpinWait.SpinUntil(() => { lock (output) return output.Contains(line); }, 5000);
