@@ -15,7 +15,7 @@ namespace KNmPsuviBD
         /// <summary>
         /// Must be called before any other member, because it creates the service channel.
         /// </summary>
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string server, string port);
         /// <summary>
         /// Returns 0 instead of throwing when the service cannot be reached.
         /// </summary>

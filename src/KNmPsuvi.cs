@@ -39,11 +39,11 @@ namespace KNmPsuviBD
         private object g_data_out;
         private string g_Txterror;
         /// <summary>
-        /// The two connection values are kept so a reconnect can rebuild the channel with the same
+        /// The server and port are kept so a reconnect can rebuild the channel with the same
         /// arguments.
         /// </summary>
-        private string g_valueA;
-        private string g_valueB;
+        private string g_server;
+        private string g_port;
         public KNmPsuvi()
         {
 
@@ -54,7 +54,7 @@ namespace KNmPsuviBD
         {
             // The contract requires a session, so a new channel has no login state. Logging in
             // again must come right after the channel is rebuilt and before the call is retried.
-            this.Set_Appserver(g_valueA, g_valueB);
+            this.Set_Appserver(g_server, g_port);
             // A result of 1 is taken as a failed login, and the server's error text is passed to
             // the caller. A connection or timeout failure during this login makes ProgramLogin
             // return 0, so it does not stop the retry here.
@@ -65,14 +65,14 @@ namespace KNmPsuviBD
         /// <summary>
         /// Builds a new channel on every call and aborts any earlier one.
         /// </summary>
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string server, string port)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_server = server;
+            g_port = port;
             if (com != null)
                 ((System.ServiceModel.IClientChannel)com).Abort();
             
-            com = new KactusDiscovery.ServiceWrapper<KNmPsuviBD.ServiceReference.IKNmPsuviWCF>(valueA, valueB).Channel;
+            com = new KactusDiscovery.ServiceWrapper<KNmPsuviBD.ServiceReference.IKNmPsuviWCF>(server, port).Channel;
 
         }
 
