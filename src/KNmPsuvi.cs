@@ -2,9 +2,6 @@ using Midas;
 using System;
 using System.Runtime.InteropServices;
 using System.ServiceModel;
-using System.ServiceModel.Channels;
-using System.ServiceModel.Description;
-using System.ServiceModel.Dispatcher;
 
 namespace KNmPsuviBD
 {
@@ -70,9 +67,9 @@ namespace KNmPsuviBD
             g_server = server;
             g_port = port;
             if (com != null)
-                ((System.ServiceModel.IClientChannel)com).Abort();
+                ((IClientChannel)com).Abort();
             
-            com = new KactusDiscovery.ServiceWrapper<KNmPsuviBD.ServiceReference.IKNmPsuviWCF>(server, port).Channel;
+            com = new KactusDiscovery.ServiceWrapper<ServiceReference.IKNmPsuviWCF>(server, port).Channel;
 
         }
 
@@ -101,7 +98,7 @@ namespace KNmPsuviBD
                 ex = new COMException(fe.Message);
                 throw ex;
             }
-            catch (CommunicationException CommE)
+            catch (CommunicationException)
             {
                 // The retry sends the same Delta and OwnerData. OwnerData may already hold
                 // whatever the failed attempt wrote back into it.
@@ -141,13 +138,13 @@ namespace KNmPsuviBD
             if (CommandText == null)
                 CommandText = "";
 
-            if (Params is System.DBNull)
+            if (Params is DBNull)
                 Params = "";
 
             object[] data;
 
-            if ((Params is Object[]) && !(Params is System.DBNull))
-                data = (System.Object[])Params;
+            if (Params is object[])
+                data = (object[])Params;
             else
             {
                 data = new object[1];
@@ -169,7 +166,7 @@ namespace KNmPsuviBD
                 ex = new COMException(fe.Message);
                 throw ex;
             }
-            catch (CommunicationException CommE)
+            catch (CommunicationException)
             {
                 InicializaServer();
                 
@@ -179,7 +176,7 @@ namespace KNmPsuviBD
 
                 return res;
             }
-            catch (TimeoutException TimeoutE)
+            catch (TimeoutException)
             {
                 InicializaServer();
                 
@@ -204,8 +201,8 @@ namespace KNmPsuviBD
         public object AS_DataRequest(string ProviderName, object Data)
         {
             object[] ar;
-            if (!(Data is System.DBNull))
-                ar = (object[])(Data);
+            if (!(Data is DBNull))
+                ar = (object[])Data;
             else
             {
                 ar = new object[1];
@@ -225,7 +222,7 @@ namespace KNmPsuviBD
                 ex = new COMException(fe.Message);
                 throw ex;
             }
-            catch (CommunicationException CommE)
+            catch (CommunicationException)
             {
                 // Only a connection failure gets a reconnect and retry here. A timeout is reported
                 // to the user with the inactivity message and is not retried.
@@ -262,7 +259,7 @@ namespace KNmPsuviBD
                 ex = new COMException(fe.Message);
                 throw ex;
             }
-            catch (CommunicationException CommE)
+            catch (CommunicationException)
             {
                 InicializaServer();
                 
@@ -296,7 +293,7 @@ namespace KNmPsuviBD
                 ex = new COMException(fe.Message);
                 throw ex;
             }
-            catch (CommunicationException CommE)
+            catch (CommunicationException)
             {
                 InicializaServer();
                 
@@ -330,7 +327,7 @@ namespace KNmPsuviBD
                 ex = new COMException(fe.Message);
                 throw ex;
             }
-            catch (CommunicationException CommE)
+            catch (CommunicationException)
             {
                 InicializaServer();
                 
@@ -407,7 +404,7 @@ namespace KNmPsuviBD
 
                 int lResult = com.ProgramLogin(lData_IN, out lData_OUT, out p_txtError);
 
-                p_data_out = (object)lData_OUT;
+                p_data_out = lData_OUT;
 
                 return lResult;
             }
@@ -456,7 +453,7 @@ namespace KNmPsuviBD
 
                 int result = com.Generic(lData, out data);
 
-                pDataOUT = (object)data;
+                pDataOUT = data;
 
                 return result;
             }
@@ -497,9 +494,7 @@ namespace KNmPsuviBD
         {
             try
             {
-                System.DateTime fecha = com.BuscarFechaServidor();
-
-                return fecha;
+                return com.BuscarFechaServidor();
             }
             catch (FaultException fe)
             {
@@ -579,7 +574,7 @@ namespace KNmPsuviBD
 
                 com.BuscarPathProgramaArreglo(lArrPrograma, pStParams, pStTipUsua, pStCodUsua, out data);
 
-                pDataOUT = (object)data;
+                pDataOUT = data;
 
             }
             catch (FaultException fe)
@@ -618,9 +613,7 @@ namespace KNmPsuviBD
             {
                 object[] lData = (Object[])pDataIN;
                 
-                int result = com.GenerarRMT(lData);
-
-                return result;
+                return com.GenerarRMT(lData);
             }
             catch (FaultException fe)
             {
@@ -702,7 +695,7 @@ namespace KNmPsuviBD
 
                 int result = com.EjecutarSQL(lData, out lData_OUT, out pStError);
 
-                pDataOUT = (object)lData_OUT;
+                pDataOUT = lData_OUT;
 
                 return result;
             }
@@ -713,7 +706,7 @@ namespace KNmPsuviBD
                 ex = new COMException(fe.Message);
                 throw ex;
             }
-            catch (CommunicationException CommE)
+            catch (CommunicationException)
             {
                 InicializaServer();
                 object[] lData = (Object[])pDataIN;
@@ -721,7 +714,7 @@ namespace KNmPsuviBD
 
                 int result = com.EjecutarSQL(lData, out lData_OUT, out pStError);
 
-                pDataOUT = (object)lData_OUT;
+                pDataOUT = lData_OUT;
 
                 return result;
             }
@@ -755,10 +748,10 @@ namespace KNmPsuviBD
         public void Dispose() {
 
             if (com != null)
-                if (((System.ServiceModel.IClientChannel)com).State == System.ServiceModel.CommunicationState.Faulted)
-                    ((System.ServiceModel.IClientChannel)com).Abort();
+                if (((IClientChannel)com).State == CommunicationState.Faulted)
+                    ((IClientChannel)com).Abort();
                 else
-                    ((System.ServiceModel.IClientChannel)com).Close();
+                    ((IClientChannel)com).Close();
 
 
         }
