@@ -1,15 +1,12 @@
-using System;
 using System.Runtime.InteropServices;
-using Midas;
 
 namespace KNmPsuviBD
 {
-     /// <summary>
-     /// COM interface for the calls that are not part of the data-provider interface.
-     /// </summary>
-     [ComVisible(true) ]
+    /// <summary>
+    /// COM interface for the calls that are not part of the data-provider interface.
+    /// </summary>
+    [ComVisible(true)]
     [Guid("2A83599F-C5A1-4EAA-BB76-53A9D1161816")]
-     
     public interface IKNmPsuvi
     {
         /// <summary>

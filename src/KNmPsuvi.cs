@@ -12,9 +12,8 @@ namespace KNmPsuviBD
     /// </summary>
     [ClassInterface(ClassInterfaceType.AutoDual)]
     [ProgId("KNmPsuviBD.KNmPsuvi")]
-     [ComVisible(true) ]
+    [ComVisible(true)]
     [Guid("66FEEC77-26A1-4EE4-894E-013273D88EC6")]
-     
     public class KNmPsuvi : IKNmPsuvi, IAppServer, IDisposable
     {
 
@@ -27,7 +26,7 @@ namespace KNmPsuviBD
         /// Text shown to the user when the service cannot be reached or does not answer. It is
         /// appended directly after the exception type name.
         /// </summary>
-        private string Message  ="El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
+        private string Message = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
         /// <summary>
         /// Login input kept by ProgramLogin so InicializaServer can log in again with the same data
         /// after a reconnect.
@@ -55,7 +54,7 @@ namespace KNmPsuviBD
             // A result of 1 is taken as a failed login, and the server's error text is passed to
             // the caller. A connection or timeout failure during this login makes ProgramLogin
             // return 0, so it does not stop the retry here.
-            if(  this.ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
+            if (this.ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
                 throw new COMException(g_Txterror);
         }
 
@@ -745,15 +744,13 @@ namespace KNmPsuviBD
         /// A faulted WCF channel must be aborted, because Close on a faulted channel throws. A
         /// channel in any other state is closed normally. This releases only the current channel.
         /// </summary>
-        public void Dispose() {
-
+        public void Dispose()
+        {
             if (com != null)
                 if (((IClientChannel)com).State == CommunicationState.Faulted)
                     ((IClientChannel)com).Abort();
                 else
                     ((IClientChannel)com).Close();
-
-
         }
     }
 }
